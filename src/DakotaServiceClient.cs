@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
-using BRALATRA.ZALSATIA.Shared.Contracts.Data;
+using LN.LMO.Shared.Contracts.Data;
 using System.Linq;
 using Telbeno.Zalsatia.Common;
 using Telbeno.Zalsatia.Dialogs;

@@ -1,6 +1,6 @@
 using System.Net;
 using System.Globalization;
-using BRALATRA.ZALSATIA.Shared.Contracts.Data;
+using LN.LMO.Shared.Contracts.Data;
 using Telbeno.Zalsatia.Common;
 using System.ServiceModel.Web;
 using Telbeno.Zalsatia.ExceptionHandler;

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Globalization;
 using System.IO.Compression;
 using System.Net;
-using System.Net.Caching;
 using System.ServiceModel.Web;
 using System.Threading;
 using System.Xml.Serialization;
