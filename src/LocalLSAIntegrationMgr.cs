@@ -252,9 +252,9 @@ namespace Telbeno.Zalsatia.ClientProxy
                                     continue;
                                 }
                                                                 
-                                // Every key other than "count" must hold an array of objects. A
-                                // scalar value throws here.
-                                object[] citationList = (object[])citationObj[info.Key];
+                                // Every key other than "count" must hold an array of objects
+                                // (object[] on .NET, ArrayList on Mono). A scalar value throws here.
+                                object[] citationList = new System.Collections.ArrayList((System.Collections.ICollection)citationObj[info.Key]).ToArray();
                                 //For every ScoreCard, there will be a number of citations
                                 //e.g for validations, there will be a number of citations that are voilate, establish.
                                 //Extract each citation in the below loop and create a LsaCitation object                                

@@ -20,12 +20,11 @@ namespace StandInService
         private static readonly Regex CaseCite = new Regex(@"\b\d{1,4} (?:U\.S\.|S\. ?Ct\.|F\.(?:2d|3d|4th)?|F\. ?Supp\.(?: [23]d)?) \d{1,5}(?:, \d{1,5})?");
         private static readonly Regex StatuteCite = new Regex(@"\b\d{1,3} U\.S\.C\. §+ ?\d+[a-z]?");
         private static readonly Regex Quoted = new Regex("[\"\u201C]([^\"\u201D]{3,}?)[\"\u201D]");
-        private static readonly Regex SentenceEnd = new Regex(@"(?<=[a-z0-9)][.!?])(?<!\bv\.)\s+(?=[A-Z])");
+        private static readonly Regex SentenceEnd = new Regex(@"(?<=[a-z0-9)][.!?][""\u201D]?)(?<!\bv\.)\s+(?=[""\u201C]?[A-Z])");
         private static readonly Regex Negative = new Regex(@"overrul|revers|question|criticiz|declin|disapprov", RegexOptions.IgnoreCase);
         private static readonly Regex Positive = new Regex(@"follow|affirm|adopt|approv|relied on", RegexOptions.IgnoreCase);
 
-        public static readonly List<Document> Documents = XElement.Load(Path.Combine(
-                Path.GetDirectoryName(typeof(Library).Assembly.Location), "Documents.xml"))
+        public static readonly List<Document> Documents = XElement.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Documents.xml"))
             .Elements("document")
             .Select(e => new Document
             {
