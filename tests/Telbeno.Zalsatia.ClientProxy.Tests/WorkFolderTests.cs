@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Threading;
+using System.Text.RegularExpressions;
 using LN.LMO.Shared.Contracts.Data;
 using Telbeno.Zalsatia.Common;
 using Xunit;
@@ -96,8 +96,8 @@ namespace Telbeno.Zalsatia.ClientProxy.Tests
                 string[] delivered = Directory.GetFiles(Path.GetDirectoryName(folderPath + "\\Brief"))
                     .Where(f => Path.GetFileName(f).StartsWith(prefix, StringComparison.Ordinal)).ToArray();
                 Assert.Equal("brief text", File.ReadAllText(Assert.Single(delivered)));
-                Assert.Equal(mode == "Print", Path.GetFileName(delivered[0]).Contains(DateTime.Now.ToString("yyyy")));
-                Thread.Sleep(100);
+                // A printed copy's name carries the time of printing.
+                Assert.Equal(mode == "Print", Regex.IsMatch(delivered[0], @"Brief \d+-\d+-\d{4} \d\d-\d\d"));
                 File.Delete(delivered[0]);
                 Directory.Delete(folderPath);
             }
