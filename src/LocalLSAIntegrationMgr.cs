@@ -95,8 +95,7 @@ namespace Telbeno.Zalsatia.ClientProxy
             {
                 //LSA FApp API supports XML. Formed xml payload will be sent to get the search results
                 string xml = GetLSASearchXMLContent(SearchText, StartNumber, ItemsPerPage, Sortby, andFilterValue);
-                // ASCII encoding turns any non-ASCII search text or filter value into '?'.
-                byte[] byteArray = Encoding.ASCII.GetBytes(xml);
+                byte[] byteArray = Encoding.UTF8.GetBytes(xml);
 
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri(fullurl));
                 request.Method = "POST";

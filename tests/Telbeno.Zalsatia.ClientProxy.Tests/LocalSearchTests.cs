@@ -54,6 +54,8 @@ namespace Telbeno.Zalsatia.ClientProxy.Tests
             Assert.Equal(new[] { "Analytical Materials", "Cases" }, types.collections.poditems.Select(i => i.props.value).OrderBy(v => v));
             Assert.Equal(0, LocalLSAIntegrationMgr.GetLocalLSASearchResult("seasonal", 1, 10, "date",
                 new ObservableCollection<AndPostFilters> { Filter("type", "Statutes and Regulations") }).props.resultcount);
+            Assert.Equal(new[] { "doc-1004", "doc-1001", "doc-1005" },
+                LocalLSAIntegrationMgr.GetLocalLSASearchResult("§ 203", 1, 10, "date", null).collections.results.collections.rows.Select(r => r.id));
         }
 
         // Job 23: how the documents that cite a document treat it.
