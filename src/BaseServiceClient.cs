@@ -201,9 +201,7 @@ namespace Telbeno.Zalsatia.ClientProxy
                     SleepInterval += 500;
                     PollingTime++;
 
-                    // If there is no progress screen, the wait ends after one 500 ms step, so
-                    // polling runs about twice a second regardless of configuration.
-                    if (progressScreen == null || progressScreen.CancelToken.IsCancellationRequested)
+                    if (progressScreen != null && progressScreen.CancelToken.IsCancellationRequested)
                         break;
                 } while (SleepInterval < PollInterval);
 

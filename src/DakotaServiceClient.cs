@@ -138,9 +138,8 @@ namespace Telbeno.Zalsatia.ClientProxy
             }
             string requestXml = CommonFunctions.DataContractSerialize(typeof(AbstractDoc), pDoc);
             string url = string.Format(ServiceUrl + "/ERRDService/Process/DocumentCitations/{0}", operation);
-            // progressViewModel is dereferenced here before the null check on the cancel token
-            // below, so a null view model throws at this line.
-            progressViewModel.UpdateProgress(0, "ProcessingDoc");
+            if (progressViewModel != null)
+                progressViewModel.UpdateProgress(0, "ProcessingDoc");
             System.Windows.Forms.Application.DoEvents();
             PerformanceTimer.ServiceStart = DateTime.Now;
             try

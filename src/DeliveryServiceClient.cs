@@ -118,7 +118,7 @@ namespace Telbeno.Zalsatia.ClientProxy
             catch (WebFaultException ex)
             {
                 // Closes the dialog before rethrowing. The worker passes the exception to the
-                // completed handler through e.Error, so reading e.Result there would throw.
+                // completed handler through e.Error, which it reports as a failed delivery.
                 if(Processingdialog != null) Processingdialog.Close();
                 throw ex;
             }
@@ -190,8 +190,9 @@ namespace Telbeno.Zalsatia.ClientProxy
                 {
                     JobDetailResponse docdetails = new JobDetailResponse();
                     docdetails = (JobDetailResponse)CommonFunctions.DataContractDeserializeObject(output, typeof(JobDetailResponse));
-                    // Downloading runs on the worker thread; its errors are logged inside
-                    // GetDocAsyn and never reach the completed handler.
+                    // Downloading runs on the worker thread. GetDocAsyn logs its errors and
+                    // rethrows them to the completed handler, except for a saved document that
+                    // no program could open.
                     GetDocAsyn(docdetails, ((DeliveryProcess)e.Argument).Headers, path, mode, openInWord);
                 }
                 else
@@ -214,8 +215,9 @@ namespace Telbeno.Zalsatia.ClientProxy
             {
                 if (Processingdialog != null) Processingdialog.Close();
                 // The result is compared to the localized failure text, so the message shown
-                // depends on ExecuteDelivery returning exactly that resource string.
-                var result = e.Result.ToString();
+                // depends on ExecuteDelivery returning exactly that resource string. A worker
+                // that threw has no result, and its error counts as that failure.
+                var result = e.Error != null ? CommonFunctions.GetFromResource("DeliveryFailureMsg") : e.Result.ToString();
                 if (result == CommonFunctions.GetFromResource("DeliveryFailureMsg"))
                 {
                     System.Windows.MessageBox.Show(CommonFunctions.GetFromResource("DeliveryFailureMsg"));
@@ -361,9 +363,15 @@ namespace Telbeno.Zalsatia.ClientProxy
                 }
 
             }
+            catch (Win32Exception ex)
+            {
+                // The document is saved; only the program to open it is missing.
+                AddInTrace.WriteException(ex);
+            }
             catch (Exception ex)
             {
                 AddInTrace.WriteException(ex);
+                throw;
             }
 
         }

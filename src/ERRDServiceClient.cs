@@ -140,10 +140,9 @@ namespace Telbeno.Zalsatia.ClientProxy
             try
             {
                 // The format string has no placeholder, so LniTerm is read but never appears in
-                // the URL. Reading it still dereferences documentRequest before the null check
-                // below.
+                // the URL.
                 string serviceCall = string.Format(ServiceUrl + @"/ERRDService/Process/RetrieveFullDocument",
-                                                    documentRequest.LniTerm);
+                                                    documentRequest != null ? documentRequest.LniTerm : null);
                 string inputData = string.Empty;
 
                 if (documentRequest != null)
@@ -322,10 +321,10 @@ namespace Telbeno.Zalsatia.ClientProxy
                     }
 
                     // On the first pass this is a fresh object with no Status yet, so the Failed
-                    // check only applies to a response that has been deserialized.
+                    // and Cancelled check only applies to a response that has been deserialized.
                     if (jobRespnse.Status != null)
                     {
-                        if (jobRespnse.ResponseCode.Equals((int)JobStatusEnum.Failed))
+                        if (jobRespnse.ResponseCode.Equals((int)JobStatusEnum.Failed) || jobRespnse.ResponseCode.Equals((int)JobStatusEnum.Cancelled))
                         {
                             break;
                         }

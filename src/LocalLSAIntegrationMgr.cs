@@ -276,25 +276,19 @@ namespace Telbeno.Zalsatia.ClientProxy
                                         }
                                         else
                                         {
-                                            // A citation is added only while handling a key other
-                                            // than cite or name. If docid is the first key, the
-                                            // cite may still be unset, so the citation can be
-                                            // skipped. Key order in the JSON matters.
                                             if (value.Key.Equals("docid", StringComparison.CurrentCultureIgnoreCase))
                                             {
                                                 lsaCitation.DocumentId = value.Value.ToString();
                                             }
-                                            
-                                            //Add the citation only if both Cite and DocId are available
-                                            if (!(string.IsNullOrWhiteSpace(lsaCitation.Cite)) &&
-                                                !(string.IsNullOrWhiteSpace(lsaCitation.DocumentId)))
-                                            {
-                                                lsaCiteScorecard.LsaCitationList.Add(lsaCitation);
-                                                // The break stops reading further keys, which also
-                                                // prevents adding the same citation twice.
-                                                break;
-                                            }
                                         }
+                                    }
+
+                                    //Add the citation only if both Cite and DocId are available,
+                                    //whatever the order of the keys in the JSON
+                                    if (!(string.IsNullOrWhiteSpace(lsaCitation.Cite)) &&
+                                        !(string.IsNullOrWhiteSpace(lsaCitation.DocumentId)))
+                                    {
+                                        lsaCiteScorecard.LsaCitationList.Add(lsaCitation);
                                     }
                                 }
                             }

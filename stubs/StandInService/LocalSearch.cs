@@ -49,8 +49,8 @@ namespace StandInService
                             { "references", treatment.Select(r => new Dictionary<string, object>
                                 {
                                     { "cite", string.IsNullOrEmpty(r.Item1.Cite) ? r.Item1.Title : r.Item1.Cite },
-                                    { "name", r.Item1.Title },
-                                    { "docid", r.Item1.Id }
+                                    { "docid", r.Item1.Id },
+                                    { "name", r.Item1.Title }
                                 }).ToArray() }
                         };
                     }

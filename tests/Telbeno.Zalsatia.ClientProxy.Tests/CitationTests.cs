@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Dakota.AbstractDocLibrary;
 using LN.LMO.Shared.Contracts.Data;
 using Telbeno.Zalsatia.Common;
@@ -58,7 +59,7 @@ namespace Telbeno.Zalsatia.ClientProxy.Tests
             AbstractDoc document = new AbstractDoc { Text = Text };
             DakotaServiceClient client = new DakotaServiceClient();
 
-            List<DocToolsCite> plain = client.ProcessCitations(document, "OneTouchCCF", new ProgressFormViewModel());
+            List<DocToolsCite> plain = client.ProcessCitations(document, "OneTouchCCF", null);
             Preferences.Current.IsCcfShepSignal = true;
             try
             {
@@ -149,6 +150,23 @@ namespace Telbeno.Zalsatia.ClientProxy.Tests
 
             worker.CancelAsync();
             Assert.Null(client.GetAnalyzeJobData(Background(), CancellationToken.None, worker));
+
+            // A job cancelled on the server, not by the worker, ends the polling too.
+            string request = CommonFunctions.XmlSerialize(typeof(BackgroundRequest), Background());
+            string jobId = ((JobResponse)CommonFunctions.DeserializeObject(
+                client.ServiceCall(ServiceUrl + "/ERRDService/Process/Background", "POST", "text/xml", request, Headers()).Output, typeof(JobResponse))).JobId;
+            client.CancelErrdJob(jobId);
+            Task<JobStatusResponse> polling = Task.Run(() => new AnalysisClient().Status(jobId));
+            Assert.True(polling.Wait(10000));
+            Assert.Equal((int)JobStatusEnum.Cancelled, polling.Result.ResponseCode);
+        }
+
+        private class AnalysisClient : ERRDServiceClient
+        {
+            public JobStatusResponse Status(string jobId)
+            {
+                return GetJobStatus(jobId, null);
+            }
         }
 
         private static BackgroundRequest Background()

@@ -68,7 +68,9 @@ namespace Telbeno.Zalsatia.ClientProxy.Tests
             Assert.Equal(2, details.CitationTotalCount);
             LsaCiteScorecard negative = details.CitationsList.Single(c => c.Name == "Negative");
             Assert.Equal(1, negative.CitationCount);
-            Assert.Equal("97 F.3d 442", Assert.Single(negative.LsaCitationList).Cite);
+            LsaCitation citing = Assert.Single(negative.LsaCitationList);
+            Assert.Equal("97 F.3d 442", citing.Cite);
+            Assert.Equal("Dalton v. Ferris Freight", citing.Name);
             Assert.Equal("doc-1002", details.CitationsList.Single(c => c.Name == "Positive").LsaCitationList.Single().DocumentId);
 
             Assert.Null(LocalLSAIntegrationMgr.GetLocalLsaCitationScorecard(new Collection<string> { "", " " }).CiteScoreList);

@@ -101,6 +101,10 @@ namespace Telbeno.Zalsatia.ClientProxy.Tests
                 File.Delete(delivered[0]);
                 Directory.Delete(folderPath);
             }
+
+            // A document that can't be saved fails the delivery.
+            string missingFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "Delivery");
+            Assert.ThrowsAny<IOException>(() => new DeliveryServiceClient().GetDocAsyn(details, headers, missingFolder, "Download", false));
         }
     }
 }
