@@ -254,8 +254,9 @@ namespace Telbeno.Zalsatia.ClientProxy
                             return null;
                         }
 
-                        // A failed job returns an empty string. Failed jobs are not deleted here.
-                        if (jobRsponse.ResponseCode.Equals((int)JobStatusEnum.Failed))
+                        // A failed or cancelled job returns an empty string. Such jobs are not
+                        // deleted here.
+                        if (jobRsponse.ResponseCode.Equals((int)JobStatusEnum.Failed) || jobRsponse.ResponseCode.Equals((int)JobStatusEnum.Cancelled))
                         {
                             return string.Empty;
                         }
