@@ -73,7 +73,7 @@ namespace Telbeno.Zalsatia.ClientProxy
                     // fetch returned.
                     DeleteJob(jobResponse.JobId, headers);
 
-                    if (ccfResultServiceResponse.ResponseCode == 200 && !cancelToken.IsCancellationRequested)
+                    if (ccfResultServiceResponse.ResponseCode == (int)HttpStatusCode.OK && !cancelToken.IsCancellationRequested)
                     {
                         // The body is XML with a single string element. The text between the first
                         // '>' and "</string>" is taken, then HTML-decoded into the serialized
@@ -141,7 +141,7 @@ namespace Telbeno.Zalsatia.ClientProxy
 
                     DeleteJob(jobResponse.JobId, headers);
 
-                    if (ccfResultServiceResponse.ResponseCode == 200 && !cancelToken.IsCancellationRequested)
+                    if (ccfResultServiceResponse.ResponseCode == (int)HttpStatusCode.OK && !cancelToken.IsCancellationRequested)
                     {
                         int initialIndex = ccfResultServiceResponse.Output.IndexOf('>');
                         int endingIndex = ccfResultServiceResponse.Output.IndexOf("</string>");

@@ -74,7 +74,7 @@ namespace Telbeno.Zalsatia.ClientProxy
                         // The job is deleted whatever status the quotation fetch returned.
                         DeleteJob(oJobResponse.JobId, headers);
 
-                        if (CQresponse.ResponseCode == 200)
+                        if (CQresponse.ResponseCode == (int)HttpStatusCode.OK)
                         {
                             // The string element is unwrapped and HTML-decoded exactly as in the
                             // citation client.

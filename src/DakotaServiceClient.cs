@@ -63,7 +63,7 @@ namespace Telbeno.Zalsatia.ClientProxy
                     PerformanceTimer.ServiceStart = DateTime.Now;
                     responses = ServiceCall(url, "POST", "text/xml", request, headers);
                     PerformanceTimer.ServiceEnd = DateTime.Now;
-                    if (responses.ResponseCode == 200)
+                    if (responses.ResponseCode == (int)HttpStatusCode.OK)
                     {
                         // The reply is a serialized string element: the text between the first '>'
                         // and the closing "</string>" tag is taken, then entity-decoded. For
@@ -152,7 +152,7 @@ namespace Telbeno.Zalsatia.ClientProxy
                     var responses = ServiceCall(url, "POST", "text/xml", requestXml, headers);
                     if (responses != null)
                     {
-                        if (!responses.ResponseCode.Equals(200))
+                        if (!responses.ResponseCode.Equals((int)HttpStatusCode.OK))
                         {
                             PerformanceTimer.ServiceEnd = DateTime.Now;
                             // A non-200 submit reply gives an empty list rather than an error.
@@ -191,7 +191,7 @@ namespace Telbeno.Zalsatia.ClientProxy
                             // code, so a failed fetch cannot be retried with the same id.
                             var urlResponse = ServiceCall(urlJobRes, "GET", "text/xml", requestXml, headers);
                             DeleteJob(jobResponse.JobId, headers);
-                            if (urlResponse.ResponseCode == 200)
+                            if (urlResponse.ResponseCode == (int)HttpStatusCode.OK)
                             { 
                                 // A cancel that arrives during the fetch still drops the result,
                                 // even though it was already downloaded.
@@ -300,7 +300,7 @@ namespace Telbeno.Zalsatia.ClientProxy
                         var response = ServiceCall(url, "POST", "text/xml", requestXml, headers);
                         if (response != null)
                         {
-                            if (!response.ResponseCode.Equals(200))
+                            if (!response.ResponseCode.Equals((int)HttpStatusCode.OK))
                             {
                                 PerformanceTimer.ServiceEnd = System.DateTime.Now;
                                 return dtCiteList;
@@ -333,7 +333,7 @@ namespace Telbeno.Zalsatia.ClientProxy
                                 // Results are kept only for a 200 reply with no cancel requested;
                                 // LsaData goes into the shared static field, and the citations
                                 // come from a nested serialized list.
-                                if (urlResponse.ResponseCode == 200 && !cancelToken.IsCancellationRequested)
+                                if (urlResponse.ResponseCode == (int)HttpStatusCode.OK && !cancelToken.IsCancellationRequested)
                                 {
                                     ErrdDtResponse res = (ErrdDtResponse)CommonFunctions.DeserializeObject(urlResponse.Output, typeof(ErrdDtResponse));
                                     _citationsAndEntities = res.LsaData;

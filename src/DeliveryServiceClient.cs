@@ -275,7 +275,7 @@ namespace Telbeno.Zalsatia.ClientProxy
                         string requestXml = CommonFunctions.XmlSerialize(typeof(DeliveryRequest), request);
                         string url = ServiceUrl + "/deliveryservice/getdocumentcontent";
                         ServiceResponse responses = ServiceCall(url, "POST", "text/xml", requestXml, headers);
-                        if (responses.ResponseCode == 200)
+                        if (responses.ResponseCode == (int)HttpStatusCode.OK)
                         {
                             DeliveryResponse response = new DeliveryResponse();
                             response = (DeliveryResponse)CommonFunctions.DeserializeObject(responses.Output, typeof(DeliveryResponse));
@@ -318,7 +318,7 @@ namespace Telbeno.Zalsatia.ClientProxy
                             string requestXml = CommonFunctions.XmlSerialize(typeof(DeliveryRequest), request);
                             string url = ServiceUrl + "/deliveryservice/getdocumentcontent";
                             ServiceResponse responses = ServiceCall(url, "POST", "text/xml", requestXml, headers);
-                            if (responses.ResponseCode == 200)
+                            if (responses.ResponseCode == (int)HttpStatusCode.OK)
                             {
                                 DeliveryResponse response = new DeliveryResponse();
                                 response = (DeliveryResponse)CommonFunctions.DeserializeObject(responses.Output, typeof(DeliveryResponse));

@@ -153,9 +153,9 @@ namespace Telbeno.Zalsatia.ClientProxy
 
                 // Only a 200 response is deserialized. Any other code, or no response at all,
                 // returns the fixed message text rather than document content.
-                if (response != null && response.ResponseCode == 200)
+                if (response != null && response.ResponseCode == (int)HttpStatusCode.OK)
                 {
-                    if (response.ResponseCode == 200)
+                    if (response.ResponseCode == (int)HttpStatusCode.OK)
                     {
                         var document = (DocumentResponse)CommonFunctions.DeserializeObject(response.Output,
                                                                                             typeof (DocumentResponse));
@@ -235,7 +235,7 @@ namespace Telbeno.Zalsatia.ClientProxy
                                                         backgroundRequest, headers);
                 if (response != null)
                 {
-                    if (response.ResponseCode.Equals(400))
+                    if (response.ResponseCode.Equals((int)HttpStatusCode.BadRequest))
                     {
                         return string.Empty;
                     }

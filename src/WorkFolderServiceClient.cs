@@ -94,7 +94,7 @@ namespace Telbeno.Zalsatia.ClientProxy
                 uploadData.ClientUsed = "VSTO Client";
                 var requestXml = CommonFunctions.DataContractSerialize(typeof(WorkFolderItemUploadRequest), uploadData);
                 var uploadResponse = ServiceCall(serviceUrl, "POST", "text/xml", requestXml, headers);
-                if (uploadResponse != null && uploadResponse.ResponseCode == 200)
+                if (uploadResponse != null && uploadResponse.ResponseCode == (int)HttpStatusCode.OK)
                 {
                     uploadResponseData = (WorkFolderMetaData)CommonFunctions.DataContractDeserializeObject(uploadResponse.Output, typeof(WorkFolderMetaData));
                     isSuccess = true;
@@ -141,7 +141,7 @@ namespace Telbeno.Zalsatia.ClientProxy
             {
                 // "Older Version" is a plain-text reply that is not in data contract form, so it
                 // is checked before deserializing.
-                if (updateResponse.ResponseCode == 200 && updateResponse.Output.Equals("Older Version") == false)
+                if (updateResponse.ResponseCode == (int)HttpStatusCode.OK && updateResponse.Output.Equals("Older Version") == false)
                 {
                     isSuccess = true;
                     return (String)CommonFunctions.DataContractDeserializeObject(updateResponse.Output, typeof(System.String));
@@ -173,9 +173,7 @@ namespace Telbeno.Zalsatia.ClientProxy
                 
             var requestXml = CommonFunctions.XmlSerialize(typeof(WorkFolderRequest), workFolderRequest);
             var folderCreateResponse = ServiceCall(serviceUrl, "POST", "text/xml", requestXml, headers);
-            // ResponseCode is compared boxed; Equals(200) succeeds only if it is an int, so a
-            // ushort code would always return null.
-            if (folderCreateResponse.ResponseCode.Equals(200))
+            if (folderCreateResponse.ResponseCode.Equals((int)HttpStatusCode.OK))
             {
                 return (WorkFolderResponse)CommonFunctions.DataContractDeserializeObject(folderCreateResponse.Output, typeof(WorkFolderResponse));
             }
@@ -255,7 +253,7 @@ namespace Telbeno.Zalsatia.ClientProxy
                 uploadData.ClientUsed = "VSTO Client";
                 var requestXml = CommonFunctions.DataContractSerialize(typeof(ClauseBankFolderItemUploadRequest), uploadData);
                 var uploadResponse = ServiceCall(serviceUrl, "POST", "text/xml", requestXml, headers);
-                if (uploadResponse != null && uploadResponse.ResponseCode == 200)
+                if (uploadResponse != null && uploadResponse.ResponseCode == (int)HttpStatusCode.OK)
                 {
                     uploadResponseData = (ClauseBankMetaData)CommonFunctions.DataContractDeserializeObject(uploadResponse.Output, typeof(ClauseBankMetaData));
                     isSuccess = true;
@@ -297,7 +295,7 @@ namespace Telbeno.Zalsatia.ClientProxy
             if (updateResponse != null)
             {
                 // Same "Older Version" handling as UpdateWorkFolderFile.
-                if (updateResponse.ResponseCode == 200 && updateResponse.Output.Equals("Older Version") == false)
+                if (updateResponse.ResponseCode == (int)HttpStatusCode.OK && updateResponse.Output.Equals("Older Version") == false)
                 {
                     isSuccess = true;
                     return (String)CommonFunctions.DataContractDeserializeObject(updateResponse.Output, typeof(System.String));
@@ -329,9 +327,7 @@ namespace Telbeno.Zalsatia.ClientProxy
 
             var requestXml = CommonFunctions.XmlSerialize(typeof(ClauseBankFolderRequest), atcbRequest);
             var itemCreateResponse = ServiceCall(serviceUrl, "POST", "text/xml", requestXml, headers);
-            // Same boxed comparison as CreateWorkFolderItem; any other result, or a non-int code,
-            // returns null.
-            if (itemCreateResponse.ResponseCode.Equals(200))
+            if (itemCreateResponse.ResponseCode.Equals((int)HttpStatusCode.OK))
             {
                 return (ClauseBankFolderResponse)CommonFunctions.DataContractDeserializeObject(itemCreateResponse.Output, typeof(ClauseBankFolderResponse));
             }
