@@ -56,9 +56,7 @@ namespace Telbeno.Zalsatia.ClientProxy
                 string response = ServiceCall(serviceQuery, "POST", "text/xml", request, null).Output;  
 
                 // Get token data
-                TokenResponseData oTokenResponse = new TokenResponseData();
-                // The instance created on the line above is replaced here and never read.
-                oTokenResponse = (TokenResponseData)CommonFunctions.DeserializeObject(response, typeof(TokenResponseData));
+                TokenResponseData oTokenResponse = (TokenResponseData)CommonFunctions.DeserializeObject(response, typeof(TokenResponseData));
 
                 tokens[0] = oTokenResponse.AppToken;
                 tokens[1] = oTokenResponse.SessionToken;
@@ -293,16 +291,8 @@ namespace Telbeno.Zalsatia.ClientProxy
             WebHeaderCollection headers = BaseServiceClient.RetrieveHeaders();
 
             // Call the service
-            ServiceResponse serviceResponse = ServiceCall(url, "POST", "text/xml", request, headers);
-            // The response is read only on a 200 status, and it does not affect the result.
-            string response = string.Empty;
+            ServiceCall(url, "POST", "text/xml", request, headers);
 
-            // Read the response if call was successful
-            if (serviceResponse.ResponseCode.Equals((int)(HttpStatusCode.OK)))
-            {
-                response = serviceResponse.Output;
-            }
-           
             // The method returns true whatever the service replied. Failures surface only as
             // exceptions from ServiceCall.
             return true;
@@ -330,7 +320,6 @@ namespace Telbeno.Zalsatia.ClientProxy
             string request = CommonFunctions.DataContractSerialize(typeof(UserPreferenceDataRequest), oUserPreferenceDataRequest);
             // Call the Service
             ServiceResponse serviceResponse = ServiceCall(serviceQuery, "POST", "text/xml", request, headers);
-            string response = string.Empty;
 
             // Return the response xml containing the Get User Preference data
             if (serviceResponse.ResponseCode.Equals((int)(HttpStatusCode.OK)))

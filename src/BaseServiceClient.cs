@@ -189,8 +189,6 @@ namespace Telbeno.Zalsatia.ClientProxy
             // status once. With an interval of 2000, that is four sleeps per poll.
             do
             {
-                // PollingTime is counted but never read.
-                int PollingTime = 0;
                 int SleepInterval = 0;
 
                 //Ensure the timeout interval is hit or service occurs before next call
@@ -199,7 +197,6 @@ namespace Telbeno.Zalsatia.ClientProxy
                     //use for settings if needed to speedup/slowdown job polling
                     Thread.Sleep(500);
                     SleepInterval += 500;
-                    PollingTime++;
 
                     if (progressScreen != null && progressScreen.CancelToken.IsCancellationRequested)
                         break;

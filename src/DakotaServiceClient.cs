@@ -58,10 +58,9 @@ namespace Telbeno.Zalsatia.ClientProxy
                     var request = CommonFunctions.DataContractSerialize(typeof(string), xmlDoc);
 
                     string url = ServiceUrl + "/DakotaService/ProcessDoc";
-                    ServiceResponse responses = null;
                     WebHeaderCollection headers = RetrieveHeaders();
                     PerformanceTimer.ServiceStart = DateTime.Now;
-                    responses = ServiceCall(url, "POST", "text/xml", request, headers);
+                    ServiceResponse responses = ServiceCall(url, "POST", "text/xml", request, headers);
                     PerformanceTimer.ServiceEnd = DateTime.Now;
                     if (responses.ResponseCode == (int)HttpStatusCode.OK)
                     {

@@ -147,8 +147,7 @@ namespace Telbeno.Zalsatia.ClientProxy
                 string output = ServiceCall(url, "POST", "text/xml", ((DeliveryProcess)e.Argument).RequestXml, ((DeliveryProcess)e.Argument).Headers).Output;
                 if (!string.IsNullOrEmpty(output))
                 {
-                    JobStatusResponse docstatus = new JobStatusResponse();
-                    docstatus = (JobStatusResponse)CommonFunctions.DeserializeObject(output, typeof(JobStatusResponse));
+                    JobStatusResponse docstatus = (JobStatusResponse)CommonFunctions.DeserializeObject(output, typeof(JobStatusResponse));
                     status = docstatus.Status;
                 }
                 else
@@ -188,8 +187,7 @@ namespace Telbeno.Zalsatia.ClientProxy
                 string output = ServiceCall(url, "POST", "text/xml", ((DeliveryProcess)e.Argument).RequestXml, ((DeliveryProcess)e.Argument).Headers).Output;
                 if (!string.IsNullOrEmpty(output))
                 {
-                    JobDetailResponse docdetails = new JobDetailResponse();
-                    docdetails = (JobDetailResponse)CommonFunctions.DataContractDeserializeObject(output, typeof(JobDetailResponse));
+                    JobDetailResponse docdetails = (JobDetailResponse)CommonFunctions.DataContractDeserializeObject(output, typeof(JobDetailResponse));
                     // Downloading runs on the worker thread. GetDocAsyn logs its errors and
                     // rethrows them to the completed handler, except for a saved document that
                     // no program could open.
@@ -242,12 +240,9 @@ namespace Telbeno.Zalsatia.ClientProxy
         {
             try
             {
-                string fileType = string.Empty;
-                string isZip = string.Empty;
-                Dictionary<string, string> locationNames = new Dictionary<string, string>();
-                locationNames = jobDetailResponse.Detail;
-                isZip = jobDetailResponse.IsZip;
-                fileType = jobDetailResponse.FileType;
+                Dictionary<string, string> locationNames = jobDetailResponse.Detail;
+                string isZip = jobDetailResponse.IsZip;
+                string fileType = jobDetailResponse.FileType;
                 // Printing writes into the configured "PrintDocumentPath" when it is set,
                 // overriding the caller's path.
                 if (mode == "Print")
@@ -277,8 +272,7 @@ namespace Telbeno.Zalsatia.ClientProxy
                         ServiceResponse responses = ServiceCall(url, "POST", "text/xml", requestXml, headers);
                         if (responses.ResponseCode == (int)HttpStatusCode.OK)
                         {
-                            DeliveryResponse response = new DeliveryResponse();
-                            response = (DeliveryResponse)CommonFunctions.DeserializeObject(responses.Output, typeof(DeliveryResponse));
+                            DeliveryResponse response = (DeliveryResponse)CommonFunctions.DeserializeObject(responses.Output, typeof(DeliveryResponse));
                             string folder = path;
                             path = path + "\\" + response.DocumentName;
                             // The save is skipped when the server-supplied name resolves outside
@@ -320,8 +314,7 @@ namespace Telbeno.Zalsatia.ClientProxy
                             ServiceResponse responses = ServiceCall(url, "POST", "text/xml", requestXml, headers);
                             if (responses.ResponseCode == (int)HttpStatusCode.OK)
                             {
-                                DeliveryResponse response = new DeliveryResponse();
-                                response = (DeliveryResponse)CommonFunctions.DeserializeObject(responses.Output, typeof(DeliveryResponse));
+                                DeliveryResponse response = (DeliveryResponse)CommonFunctions.DeserializeObject(responses.Output, typeof(DeliveryResponse));
                                 if (response != null)
                                 {
                                     if (openInWord)

@@ -32,8 +32,7 @@ namespace Telbeno.Zalsatia.ClientProxy
                     ServiceResponse responses = ServiceCall(url, "GET", "text/xml", string.Empty, headers);
                     AddInTrace.WriteInfo("Received template for feature " + DUIRequest.PageId, System.Diagnostics.TraceLevel.Verbose);
                     string serviceContent = responses.Output;
-                    DUITemplateResponse response = new DUITemplateResponse();
-                    response = (DUITemplateResponse)CommonFunctions.DeserializeObject(serviceContent, typeof(DUITemplateResponse));
+                    DUITemplateResponse response = (DUITemplateResponse)CommonFunctions.DeserializeObject(serviceContent, typeof(DUITemplateResponse));
                     return response.DUITemplate;
                 }
                 catch (TelbenoAuthenticationException)

@@ -191,7 +191,6 @@ namespace Telbeno.Zalsatia.ClientProxy
             /* call the Deserialization method here and return the deserialized output
              * from the service call*/
 
-            var serviceResponse = new ServiceResponse();
             var response = (ServiceResponse)CommonFunctions.DeserializeObject(responseText, typeof(ServiceResponse));
             return response.Output;
         }

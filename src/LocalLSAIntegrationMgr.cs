@@ -234,7 +234,6 @@ namespace Telbeno.Zalsatia.ClientProxy
 
                             lsaCiteScorecard = new LsaCiteScorecard();
                             lsaCiteScorecard.LsaCitationList = new List<LsaCitation>();
-                            object citationCountPlaceHolder = 0;
                             Dictionary<string, object> citationObj = (Dictionary<string, object>)docCiteInfo.Value;
                             lsaCiteScorecard.DocId = lsaCiteScorecarddetails.DocId;
                             //Set Name value of citeScoreCard as Validations, Negative etc
@@ -242,12 +241,10 @@ namespace Telbeno.Zalsatia.ClientProxy
 
                             foreach (KeyValuePair<string, object> info in citationObj)
                             {
-                                //Extract ScoreCard Count here and store it in citationCountPlaceHolder
-                                //It will be used to set the Citation Count property of LsaCiteScorecard
+                                //Extract ScoreCard Count here and set the Citation Count property of LsaCiteScorecard
                                 if (info.Key.Equals("count", StringComparison.CurrentCultureIgnoreCase))
                                 {
-                                    citationCountPlaceHolder = info.Value;
-                                    lsaCiteScorecard.CitationCount = Convert.ToInt32(citationCountPlaceHolder);
+                                    lsaCiteScorecard.CitationCount = Convert.ToInt32(info.Value);
                                     continue;
                                 }
                                                                 

@@ -50,8 +50,7 @@ namespace Telbeno.Zalsatia.ClientProxy
                 // Output is read without a null check; a null response throws and is turned into a
                 // null result by the catch.
                 var versionMgmtResponse = ServiceCall(serviceUrl, HttpPostVerb, ContentTypeHeader, requestXml, headers).Output;
-                VcmResponse versionMgmtServiceResponse = new VcmResponse();
-                versionMgmtServiceResponse = (VcmResponse)CommonFunctions.DeserializeObject(versionMgmtResponse, typeof(VcmResponse));
+                VcmResponse versionMgmtServiceResponse = (VcmResponse)CommonFunctions.DeserializeObject(versionMgmtResponse, typeof(VcmResponse));
                 return versionMgmtServiceResponse;
             }
             catch (Exception)
@@ -90,8 +89,7 @@ namespace Telbeno.Zalsatia.ClientProxy
                 headers.Add(CommonFunctions.RequestHeader(LmoVersionHeader, TokenCookies[4]));
 
                 var lsaVcmResponse = ServiceCall(serviceUrl, HttpPostVerb, ContentTypeHeader, requestXml, headers).Output;
-                LsaVcmResponse lsaVcmServiceResponse = new LsaVcmResponse();
-                lsaVcmServiceResponse = (LsaVcmResponse)CommonFunctions.DeserializeObject(lsaVcmResponse, typeof(LsaVcmResponse));
+                LsaVcmResponse lsaVcmServiceResponse = (LsaVcmResponse)CommonFunctions.DeserializeObject(lsaVcmResponse, typeof(LsaVcmResponse));
                 return lsaVcmServiceResponse;
             }
             catch (Exception)

@@ -128,13 +128,6 @@ namespace Telbeno.Zalsatia.ClientProxy
 
             // The ETag header is what the server compares against to report an older version.
             headers.Add(CommonFunctions.RequestHeader("ETag", Etag));
-            // This request object is configured but the call goes through ServiceCall with the
-            // same headers, so ETag is included there too.
-            System.Net.HttpWebRequest httpReq = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(new Uri(serviceUrl));
-            httpReq.Method = "POST";
-            httpReq.Headers = headers;
-            httpReq.ContentType = "text/plain";
-            httpReq.AutomaticDecompression = System.Net.DecompressionMethods.GZip | System.Net.DecompressionMethods.Deflate;
             var requestXml = CommonFunctions.DataContractSerialize(typeof(WorkFolderItemUpdateRequest), updateData);
             var updateResponse = ServiceCall(serviceUrl, "POST", "text/xml", requestXml, headers);
             if (updateResponse != null)
@@ -285,11 +278,6 @@ namespace Telbeno.Zalsatia.ClientProxy
             }
             updateData.ClientUsed = "VSTO Client";
 
-            System.Net.HttpWebRequest httpReq = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(new Uri(serviceUrl));
-            httpReq.Method = "POST";
-            httpReq.Headers = headers;
-            httpReq.ContentType = "text/plain";
-            httpReq.AutomaticDecompression = System.Net.DecompressionMethods.GZip | System.Net.DecompressionMethods.Deflate;
             var requestXml = CommonFunctions.DataContractSerialize(typeof(WorkFolderItemUpdateRequest), updateData);
             var updateResponse = ServiceCall(serviceUrl, "POST", "text/xml", requestXml, headers);
             if (updateResponse != null)
