@@ -165,10 +165,10 @@ namespace Telbeno.Zalsatia.ClientProxy
                 throw new ArgumentNullException("JobId");
             }
 
-            string poolJobURL = ServiceUrl + "/ERRDService/Job/{0}/Status";
+            string pollJobURL = ServiceUrl + "/ERRDService/Job/{0}/Status";
 
             // For example, job id "42" gives ServiceUrl + "/ERRDService/Job/42/Status".
-            poolJobURL = String.Format(poolJobURL, JobId);
+            pollJobURL = String.Format(pollJobURL, JobId);
 
             //Get Job Request XML
             JobRequest oJobRequest = new JobRequest();
@@ -181,7 +181,7 @@ namespace Telbeno.Zalsatia.ClientProxy
             JobStatusResponse jobResponse = new JobStatusResponse();
             ServiceResponse jobServiceResponse = null;
             
-            // While the job is in progress or pending for the service to get assigned, pole the state of the job. 
+            // While the job is in progress or pending for the service to get assigned, poll the state of the job. 
             // Once the Job is done, break the loop.
             
             int PollInterval = int.Parse(TelbenoConfiguration.TelbenoConfigurationInstance.GetSingleValue("JobStatusPollingTimeInterval"), CultureInfo.InvariantCulture);
@@ -211,7 +211,7 @@ namespace Telbeno.Zalsatia.ClientProxy
                 }
                 else
                 {
-                    jobServiceResponse = ServiceCall(poolJobURL, "GET", "text/xml", requestXml, headers);
+                    jobServiceResponse = ServiceCall(pollJobURL, "GET", "text/xml", requestXml, headers);
 
                     if (jobServiceResponse != null)
                     {

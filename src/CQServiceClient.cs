@@ -23,7 +23,7 @@ namespace Telbeno.Zalsatia.ClientProxy
     {
         public List<Dakota.Common.Quotation> CallServer(string requestXml, Helper.ViewModels.ProgressFormViewModel progressScreen)
         {
-            List<Dakota.Common.Quotation> returnList = new List<Dakota.Common.Quotation> ();;
+            List<Dakota.Common.Quotation> returnList = new List<Dakota.Common.Quotation> ();
             string ProcessCQServiceUrl = ServiceUrl + "/ERRDService/Process/DocumentQuotations";
            
             WebHeaderCollection headers = RetrieveHeaders();

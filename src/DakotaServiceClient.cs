@@ -160,7 +160,7 @@ namespace Telbeno.Zalsatia.ClientProxy
                         JobResponse jobResponse = (JobResponse)CommonFunctions.DeserializeObject(responses.Output, typeof(JobResponse));
                         // Only "onetouchcq" (any case) polls as non-CCF; every other operation
                         // polls as CCF.
-                        bool isCcf = operation.ToLowerInvariant().Equals("onetouchcq") ? false : true;
+                        bool isCcf = !operation.ToLowerInvariant().Equals("onetouchcq");
                         var status = this.PollJob(jobResponse.JobId, isCcf, progressViewModel);
                         if (status != null)
                         {
@@ -265,7 +265,7 @@ namespace Telbeno.Zalsatia.ClientProxy
             // The app id is set by inspecting the current call stack: "2" when any frame name
             // contains "OutlookRibbon", otherwise "1". Renaming that caller changes the id that is
             // sent.
-            if (!Environment.StackTrace.ToString().Contains("OutlookRibbon"))
+            if (!Environment.StackTrace.Contains("OutlookRibbon"))
             {
                 request.AppId = "1";
             }
@@ -293,7 +293,7 @@ namespace Telbeno.Zalsatia.ClientProxy
 
             try
             {
-                var findEntitesCitationsTask =
+                var findEntitiesCitationsTask =
                     Task.Factory.StartNew(() =>
                     {
                         var response = ServiceCall(url, "POST", "text/xml", requestXml, headers);
@@ -346,10 +346,10 @@ namespace Telbeno.Zalsatia.ClientProxy
                         return dtCiteList;
                     }, cancelToken);
 
-                CommonFunctions.WaitWithPumping(findEntitesCitationsTask);
-                if (findEntitesCitationsTask.IsCompleted)
+                CommonFunctions.WaitWithPumping(findEntitiesCitationsTask);
+                if (findEntitiesCitationsTask.IsCompleted)
                 {
-                    dtCiteList = findEntitesCitationsTask.Result;
+                    dtCiteList = findEntitiesCitationsTask.Result;
                 }
             }
             catch (AggregateException ex)

@@ -241,9 +241,9 @@ namespace Telbeno.Zalsatia.ClientProxy
                     var jobResponse = (JobResponse)CommonFunctions.DeserializeObject(response.Output, typeof(JobResponse));
                     // Blocks until the job is completed or failed, or until cancellation is
                     // requested on the worker.
-                    JobStatusResponse jobRsponse = GetJobStatus(jobResponse.JobId, worker);
+                    JobStatusResponse jobStatusResponse = GetJobStatus(jobResponse.JobId, worker);
 
-                    if (jobRsponse != null)
+                    if (jobStatusResponse != null)
                     {
                         //Check if cancellation was requested
                         if (worker != null && worker.CancellationPending)
@@ -255,7 +255,7 @@ namespace Telbeno.Zalsatia.ClientProxy
 
                         // A failed or cancelled job returns an empty string. Such jobs are not
                         // deleted here.
-                        if (jobRsponse.ResponseCode.Equals((int)JobStatusEnum.Failed) || jobRsponse.ResponseCode.Equals((int)JobStatusEnum.Cancelled))
+                        if (jobStatusResponse.ResponseCode.Equals((int)JobStatusEnum.Failed) || jobStatusResponse.ResponseCode.Equals((int)JobStatusEnum.Cancelled))
                         {
                             return string.Empty;
                         }
@@ -306,7 +306,7 @@ namespace Telbeno.Zalsatia.ClientProxy
                 jobRequest.JobId = JobId;
                 WebHeaderCollection headers = RetrieveHeaders();
                 string inputData = CommonFunctions.XmlSerialize(typeof(JobRequest), jobRequest);
-                var jobRespnse = new JobStatusResponse();
+                var jobStatusResponse = new JobStatusResponse();
                 ServiceResponse response = null;
                 // A missing or non-numeric config value throws FormatException or
                 // ArgumentNullException here. These are not caught by the WebFaultException
@@ -322,9 +322,9 @@ namespace Telbeno.Zalsatia.ClientProxy
 
                     // On the first pass this is a fresh object with no Status yet, so the Failed
                     // and Cancelled check only applies to a response that has been deserialized.
-                    if (jobRespnse.Status != null)
+                    if (jobStatusResponse.Status != null)
                     {
-                        if (jobRespnse.ResponseCode.Equals((int)JobStatusEnum.Failed) || jobRespnse.ResponseCode.Equals((int)JobStatusEnum.Cancelled))
+                        if (jobStatusResponse.ResponseCode.Equals((int)JobStatusEnum.Failed) || jobStatusResponse.ResponseCode.Equals((int)JobStatusEnum.Cancelled))
                         {
                             break;
                         }
@@ -336,10 +336,10 @@ namespace Telbeno.Zalsatia.ClientProxy
                     // than ending.
                     if (response != null)
                     {
-                        jobRespnse = (JobStatusResponse)CommonFunctions.DeserializeObject(
+                        jobStatusResponse = (JobStatusResponse)CommonFunctions.DeserializeObject(
                                         response.Output, typeof(JobStatusResponse));
                     }
-                } while (!jobRespnse.ResponseCode.Equals((int)JobStatusEnum.Completed));
+                } while (!jobStatusResponse.ResponseCode.Equals((int)JobStatusEnum.Completed));
 
                 if (worker != null)
                 {
@@ -348,7 +348,7 @@ namespace Telbeno.Zalsatia.ClientProxy
                     worker.ReportProgress(0);
                 }
 
-                return jobRespnse;
+                return jobStatusResponse;
             }
             catch (WebFaultException)
             {

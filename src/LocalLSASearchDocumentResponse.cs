@@ -3,8 +3,6 @@ using Telbeno.Zalsatia.Helper;
 
 namespace Telbeno.Zalsatia.ClientProxy
 {
-    using System.Collections.Generic;
-
     /// <summary>
     /// Shape of the JSON search reply, read with DataContractJsonSerializer. Member names match the
     /// JSON keys, so renaming one leaves it unset after deserialization.

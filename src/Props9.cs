@@ -1,7 +1,7 @@
-using System .Collections .Generic ;
-using System .Linq ;
+using System.Collections.Generic;
+using System.Linq;
 
-namespace Telbeno .Zalsatia .ClientProxy
+namespace Telbeno.Zalsatia.ClientProxy
 {
     /// <summary>
     /// Plain property bag for a search: its type, the search terms and how many results came back.
